@@ -30,7 +30,7 @@ namespace CyreZo
                 paramArgs = args[0];
                 // Bundled component folders are looked up next to the running executable, not the
                 // current directory.
-                rootPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                rootPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 if (paramArgs == "/I")
                 {
                     installProc();
@@ -56,8 +56,8 @@ namespace CyreZo
                 startInfo.FileName = fileName;
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 startInfo.CreateNoWindow = true;
-                // With shell execute on, a bare "setup.exe" in FileName is resolved against
-                // WorkingDirectory, so callers pass the folder, not a full path.
+                // With shell execute on, a bare name in FileName is looked up in the current folder
+                // and on PATH, not in WorkingDirectory, so the setups are passed with their full path.
                 startInfo.UseShellExecute = true;
                 startInfo.WorkingDirectory = strPath;
                 process.StartInfo = startInfo;
@@ -84,7 +84,7 @@ namespace CyreZo
                 string filePath = Path.Combine(rootFolder, "setup.exe");
                 if (File.Exists(filePath))
                 {
-                    RunProcess("/S", "setup.exe", rootFolder);
+                    RunProcess("/S", filePath, rootFolder);
                 }
                 else
                 {
@@ -95,7 +95,7 @@ namespace CyreZo
                 filePath = Path.Combine(rootFolder, "setup.exe");
                 if (File.Exists(filePath))
                 {
-                    RunProcess("/S", "setup.exe", rootFolder);
+                    RunProcess("/S", filePath, rootFolder);
                 }
                 else
                 {
