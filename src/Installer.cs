@@ -66,8 +66,9 @@ namespace CyreZo
                 process.Close();
                 return true;
             }
-            catch
+            catch (Exception e)
             {
+                bugsHandler.Log(e, false);
                 return false;
             }
         }
@@ -145,11 +146,19 @@ namespace CyreZo
                 }
 
                 // These keys are opened only to test that they exist, so no value is read.
-                if (root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Sony Ericsson Wireless Modem") != null)
+                wlanUninstKey = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Sony Ericsson Wireless Modem");
+                if (wlanUninstKey != null)
+                {
                     RunProcess("silent", @"GCXXDU.exe", Environment.SystemDirectory);
+                    wlanUninstKey.Close();
+                }
 
-                if (root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Sony Ericsson Wireless Manager") != null)
+                wlanUninstKey = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Sony Ericsson Wireless Manager");
+                if (wlanUninstKey != null)
+                {
                     RunProcess("silent", @"GCXXMU.exe", Environment.SystemDirectory);
+                    wlanUninstKey.Close();
+                }
 
                 root.Close();
                 val = true;
