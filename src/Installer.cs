@@ -146,18 +146,18 @@ namespace CyreZo
                 }
 
                 // These keys are opened only to test that they exist, so no value is read.
-                wlanUninstKey = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Sony Ericsson Wireless Modem");
-                if (wlanUninstKey != null)
+                RegistryKey modemUninstKey = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Sony Ericsson Wireless Modem");
+                if (modemUninstKey != null)
                 {
                     RunProcess("silent", @"GCXXDU.exe", Environment.SystemDirectory);
-                    wlanUninstKey.Close();
+                    modemUninstKey.Close();
                 }
 
-                wlanUninstKey = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Sony Ericsson Wireless Manager");
-                if (wlanUninstKey != null)
+                RegistryKey managerUninstKey = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\Sony Ericsson Wireless Manager");
+                if (managerUninstKey != null)
                 {
                     RunProcess("silent", @"GCXXMU.exe", Environment.SystemDirectory);
-                    wlanUninstKey.Close();
+                    managerUninstKey.Close();
                 }
 
                 root.Close();
